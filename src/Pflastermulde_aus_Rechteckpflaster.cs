@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
@@ -97,8 +98,7 @@ namespace Subassembly
                 CompilerResults cr = csc.CompileAssemblyFromSource(cp, new string[] { sourceCodes });
                 if (cr.Errors.HasErrors)
 				{
-                    // Appending the collection prints its type name, not the individual errors.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors);
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, cr.Errors.Cast<CompilerError>()));
                 }
             }
         }
