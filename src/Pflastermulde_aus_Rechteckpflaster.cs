@@ -27,8 +27,7 @@ namespace Subassembly
 			
 			bool bCompile = false;
 			// Rebuild only when the proxy library is missing or older than the template; if the
-			// library exists but the template does not, skip loading entirely and leave every
-			// method field null.
+			// library exists but the template does not, load the library as it is.
 			if( !File.Exists(dllFile) ) 
 				bCompile = true; 
 			else if(File.Exists(templatePath))
@@ -38,8 +37,6 @@ namespace Subassembly
 				 if (dateTimeDLL < dateTimeTemplate)
 				 	bCompile = true; 
 			}
-			else
-				return;
 			
 			if(bCompile)
 			{

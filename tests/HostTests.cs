@@ -46,7 +46,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ProxyIsCompiledAgainOnlyWhenTheTemplateIsNewer()
+		public void ProxyIsCompiledAgainOnlyWhenTheTemplateIsNewerAndLoadedWithoutIt()
 		{
 			string folder = NewFolder();
 			string template = Path.Combine(folder, Template);
@@ -60,6 +60,10 @@ namespace Tests
 			Assert.Contains("Draw Pflastermulde_aus_Rechteckpflaster", output);
 
 			File.SetLastWriteTime(template, built.AddHours(1));
+			Assert.Equal(0, Run(folder, out output));
+			Assert.Contains("Changed Pflastermulde_aus_Rechteckpflaster", output);
+
+			File.Delete(template);
 			Assert.Equal(0, Run(folder, out output));
 			Assert.Contains("Changed Pflastermulde_aus_Rechteckpflaster", output);
 		}
