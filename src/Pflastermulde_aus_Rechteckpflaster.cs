@@ -69,8 +69,8 @@ namespace Subassembly
 		{
 			try
 			{
-				// Any load or lookup failure is swallowed, leaving the proxy and methods null;
-				// later calls then fail on invoke instead of here.
+				// Any load or lookup failure is thrown here with the library's path, not left
+				// to fail on a later invoke.
 				Assembly customizeAssembly = Assembly.LoadFrom(dllFile);
 				// Passing true makes a missing type throw rather than return null.
 				Type customizeType = customizeAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Pflastermulde_aus_Rechteckpflaster", true);
@@ -80,8 +80,9 @@ namespace Subassembly
 				_GetOutputParametersMethod = customizeType.GetMethod("GetOutputParameters");
 				_subassemblyProxy = Activator.CreateInstance(customizeType);
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				throw new ApplicationException("Failed to load the proxy library " + dllFile, ex);
 			}
 		}
 
